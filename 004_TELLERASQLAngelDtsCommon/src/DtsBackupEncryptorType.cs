@@ -1,0 +1,11 @@
+namespace TELLERA.SQLAngel.DtsCommon
+{
+    /// <summary>
+    /// XML stores these names, so renaming one breaks saved plans.
+    /// </summary>
+    public enum DtsBackupEncryptorType
+    {
+        ServerCertificate,
+        ServerAsymmetricKey
+    }
+}

@@ -1,0 +1,13 @@
+namespace TELLERA.SQLAngel.DtsCommon
+{
+    /// <summary>
+    /// XML stores these names, so renaming one breaks saved plans.
+    /// </summary>
+    public enum DtsObjectType
+    {
+        TableView,
+        Table,
+        View,
+        Invalid
+    }
+}
