@@ -1,0 +1,6 @@
+namespace TELLERA.OAuthorization.Interfaces
+{
+    public interface IDropboxOAuthCredentials : IOAuthorizationCredentials
+    {
+    }
+}
