@@ -12,19 +12,19 @@ namespace TELLERA.SQLAngel.Dts14PackageParser
     public class Dts14Helper : DtsHelper
     {
         /// <summary>
-        /// Default maps to UseServerDefault, so the output records that the server-wide compression
-        /// setting applies rather than an explicit choice.
+        /// Default records that the server-wide compression setting applies rather than an
+        /// explicit choice.
         /// </summary>
         public DtsBackupCompressionOptions ToDtsBackupCompressionOptions(BackupCompressionOptions backupCompressionOption)
         {
             switch (backupCompressionOption)
             {
                 case BackupCompressionOptions.Default:
-                    return DtsBackupCompressionOptions.UseServerDefault;
+                    return DtsBackupCompressionOptions.Default;
                 case BackupCompressionOptions.On:
-                    return DtsBackupCompressionOptions.CompressionOn;
+                    return DtsBackupCompressionOptions.On;
                 case BackupCompressionOptions.Off:
-                    return DtsBackupCompressionOptions.CompressionOff;
+                    return DtsBackupCompressionOptions.Off;
                 default:
                     // Any compression value not listed here throws, which aborts parsing of the
                     // whole package instead of writing a guessed value.
@@ -42,17 +42,13 @@ namespace TELLERA.SQLAngel.Dts14PackageParser
                     return DtsBackupEncryptionAlgorithm.Aes192;
                 case BackupEncryptionAlgorithm.Aes256:
                     return DtsBackupEncryptionAlgorithm.Aes256;
-                case BackupEncryptionAlgorithm.TripleDes3Key:
-                    return DtsBackupEncryptionAlgorithm.TripleDes3Key;
+                case BackupEncryptionAlgorithm.TripleDes:
+                    return DtsBackupEncryptionAlgorithm.TripleDes;
                 default:
                     throw new ArgumentOutOfRangeException("algorithm");
             }
         }
 
-        /// <summary>
-        /// The SMO member ServerAsymmetricKey maps to AsymmetricKey; the names differ between the
-        /// two enums, so match by meaning, not by name.
-        /// </summary>
         public DtsBackupEncryptorType ToDtsBackupEncryptorType(BackupEncryptorType encryptorType)
         {
             switch (encryptorType)
@@ -60,7 +56,7 @@ namespace TELLERA.SQLAngel.Dts14PackageParser
                 case BackupEncryptorType.ServerCertificate:
                     return DtsBackupEncryptorType.ServerCertificate;
                 case BackupEncryptorType.ServerAsymmetricKey:
-                    return DtsBackupEncryptorType.AsymmetricKey;
+                    return DtsBackupEncryptorType.ServerAsymmetricKey;
                 default:
                     // Throws for any encryptor type other than the two listed, including values a
                     // newer library might add.

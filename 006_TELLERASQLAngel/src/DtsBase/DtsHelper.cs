@@ -5,6 +5,7 @@ using TELLERA.SQLAngel.DtsCommon;
 using Microsoft.SqlServer.Dts.Runtime;
 using Microsoft.SqlServer.Management.DatabaseMaintenance;
 using Microsoft.SqlServer.Management.Smo;
+using ObjectType = Microsoft.SqlServer.Management.DatabaseMaintenance.ObjectType;
 
 namespace TELLERA.SQLAngel.DtsBase
 {
@@ -22,13 +23,13 @@ namespace TELLERA.SQLAngel.DtsBase
                 case DatabaseSelection.None:
                     return DtsDatabaseSelection.None;
                 case DatabaseSelection.All:
-                    return DtsDatabaseSelection.AllDatabases;
+                    return DtsDatabaseSelection.All;
                 case DatabaseSelection.System:
-                    return DtsDatabaseSelection.AllSystemDatabases;
+                    return DtsDatabaseSelection.System;
                 case DatabaseSelection.User:
-                    return DtsDatabaseSelection.AllUserDatabases;
+                    return DtsDatabaseSelection.User;
                 case DatabaseSelection.Specific:
-                    return DtsDatabaseSelection.SpecificDatabases;
+                    return DtsDatabaseSelection.Specific;
                 default:
                     throw new ArgumentOutOfRangeException("databaseSelectionType");
             }
@@ -53,10 +54,10 @@ namespace TELLERA.SQLAngel.DtsBase
         {
             switch (destinationCreationType)
             {
-                case DestinationType.Tape:
-                    return DtsDestinationType.Tape;
-                case DestinationType.Disk:
-                    return DtsDestinationType.Disk;
+                case DestinationType.Auto:
+                    return DtsDestinationType.Auto;
+                case DestinationType.Manual:
+                    return DtsDestinationType.Manual;
                 default:
                     throw new ArgumentOutOfRangeException("destinationCreationType");
             }
@@ -75,24 +76,24 @@ namespace TELLERA.SQLAngel.DtsBase
             }
         }
 
-        /// <param name="objectTypeSelection">Type of the backup object: table, view or function</param>
+        /// <param name="objectTypeSelection">Type of the object: tables and views, table or view</param>
         public DtsObjectType ToDtsObjectType(ObjectType objectTypeSelection)
         {
             // OBJECT_TYPES are negative numbers which also needs to be translated.
             const int pseudoZeroOffset = 1;
             // Shifting by one moves the negative type values into the range 0 to 3, for example a
-            // value of -1 becomes 0 and maps to All. Any value outside -1 to 2 throws.
+            // value of -1 becomes 0 and maps to TableView. Any value outside -1 to 2 throws.
             var realZeroOffset = ((int)objectTypeSelection) + pseudoZeroOffset;
             switch(realZeroOffset)
             {
-                case 3: // OBJECT_TYPES.Function
-                    return DtsObjectType.Function;
-                case 2: // OBJECT_TYPES.View
+                case 3: // ObjectType.Invalid
+                    return DtsObjectType.Invalid;
+                case 2: // ObjectType.View
                     return DtsObjectType.View;
-                case 1: // OBJECT_TYPES.Table
+                case 1: // ObjectType.Table
                     return DtsObjectType.Table;
-                case 0:// OBJECT_TYPES.All
-                    return DtsObjectType.All;
+                case 0:// ObjectType.TableView
+                    return DtsObjectType.TableView;
                 default:
                     throw new ArgumentOutOfRangeException("objectTypeSelection");
             }
@@ -102,12 +103,12 @@ namespace TELLERA.SQLAngel.DtsBase
         {
             switch(tableSelectionType)
             {
-                case TableSelection.AllTables:
-                    return DtsTableSelection.AllTables;
-                case TableSelection.AllSystemTables:
-                    return DtsTableSelection.AllSystemTables;
-                case TableSelection.AllUserTables:
-                    return DtsTableSelection.AllUserTables;
+                case TableSelection.All:
+                    return DtsTableSelection.All;
+                case TableSelection.Specific:
+                    return DtsTableSelection.Specific;
+                case TableSelection.None:
+                    return DtsTableSelection.None;
                 default:
                     throw new ArgumentOutOfRangeException("tableSelectionType");
             }
@@ -136,10 +137,10 @@ namespace TELLERA.SQLAngel.DtsBase
         {
             switch(fileTypeSelected)
             {
-                case FileType.Data:
-                    return DtsFileType.Data;
-                case FileType.Log:
-                    return DtsFileType.Log;
+                case FileType.FileBackup:
+                    return DtsFileType.FileBackup;
+                case FileType.FileReport:
+                    return DtsFileType.FileReport;
                 default:
                     throw new ArgumentOutOfRangeException("fileTypeSelected");
              }
@@ -154,11 +155,11 @@ namespace TELLERA.SQLAngel.DtsBase
             switch (updateType)
             {
                 case StatisticsTarget.Index:
-                    return DtsStatisticsTarget.IndexesOnly;
+                    return DtsStatisticsTarget.Index;
                 case StatisticsTarget.Column:
-                    return DtsStatisticsTarget.ColumnsOnly;
+                    return DtsStatisticsTarget.Column;
                 case StatisticsTarget.All:
-                    return DtsStatisticsTarget.AllStatistics;
+                    return DtsStatisticsTarget.All;
             }
             throw new ArgumentOutOfRangeException("updateType");
         }
@@ -167,31 +168,29 @@ namespace TELLERA.SQLAngel.DtsBase
         {
             switch (updateScanType)
             {
-                // Default maps to UseDefaultRecompute and Resample maps to Recompute; the names
-                // differ, so match by meaning.
                 case StatisticsScanType.Default:
-                    return DtsStatisticsScanType.UseDefaultRecompute;
+                    return DtsStatisticsScanType.Default;
                 case StatisticsScanType.Resample:
-                    return DtsStatisticsScanType.Recompute;
+                    return DtsStatisticsScanType.Resample;
                 case StatisticsScanType.FullScan:
-                    return DtsStatisticsScanType.WithFullScan;
+                    return DtsStatisticsScanType.FullScan;
                 case StatisticsScanType.Percent:
-                    return DtsStatisticsScanType.WithSampleByPercent;
+                    return DtsStatisticsScanType.Percent;
                 case StatisticsScanType.Rows:
-                    return DtsStatisticsScanType.WithSampleRows;
+                    return DtsStatisticsScanType.Rows;
             }
             throw new ArgumentOutOfRangeException("updateScanType");
         }
 
         /// <summary>
-        /// Only None and Overwrite are handled; any other value throws.
+        /// Only Append and Overwrite are handled; any other value throws.
         /// </summary>
         public DtsActionForExistingBackups ToDtsActionForExistingBackups(ActionForExistingBackups existingBackupsAction)
         {
             switch (existingBackupsAction)
             {
-                case ActionForExistingBackups.None:
-                    return DtsActionForExistingBackups.None;
+                case ActionForExistingBackups.Append:
+                    return DtsActionForExistingBackups.Append;
                 case ActionForExistingBackups.Overwrite:
                     return DtsActionForExistingBackups.Overwrite;                
             }
