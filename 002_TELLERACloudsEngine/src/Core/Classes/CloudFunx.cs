@@ -98,7 +98,7 @@ namespace TELLERA.Clouds.Engine.Core.Classes
             }
         }
 
-        public static long GetFileSize(string localPath)
+        public static long GetFileSize(this string localPath)
         {
             System.IO.FileInfo info = new System.IO.FileInfo(localPath);
             return info.Length;

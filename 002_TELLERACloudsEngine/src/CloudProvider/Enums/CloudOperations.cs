@@ -1,0 +1,8 @@
+namespace TELLERA.Clouds.Engine.CloudProvider.Enums
+{
+    public enum CloudOperations
+    {
+        Upload,
+        Download
+    }
+}
