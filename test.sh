@@ -1,13 +1,30 @@
 #!/usr/bin/env bash
-# Builds the whole solution and runs every test under Mono, installing Mono first when it is absent.
+# Builds the whole solution and runs every test under Mono. Installs from Debian what is missing,
+# starts the stand-in services on 127.0.0.1 and stops them at the end.
 set -uo pipefail
 cd "$(dirname "$0")"
 
-if ! command -v mono >/dev/null; then
-  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete >/dev/null || exit 1
+missing=""
+for need in mono:mono-complete xdg-open:xdg-utils curl:curl; do
+  command -v "${need%%:*}" >/dev/null || missing="$missing ${need#*:}"
+done
+if [ -n "$missing" ]; then
+  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null || exit 1
 fi
 
 dotnet build Backend.slnx -nologo -v q || exit 1
+
+pids=()
+trap 'kill "${pids[@]}" 2>/dev/null' EXIT
+
+# The sign-in services (Dropbox's and Google's), and the browser that follows their pages.
+services=http://127.0.0.1:8790
+mono stubs/CloudServices/bin/Debug/net48/CloudServices.exe --port 8790 --expires 2 --client backend-test:backend-secret >/dev/null &
+pids+=($!)
+export DROPBOX_AUTH_URL=$services/oauth2/authorize DROPBOX_TOKEN_URL=$services/oauth2/token
+export GOOGLE_AUTH_URL=$services/oauth2/authorize GOOGLE_TOKEN_URL=$services/oauth2/token
+export BROWSER=$PWD/stubs/browser/browser
+until curl -s -o /dev/null $services/; do sleep 0.2; done
 
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 log=$(mktemp)

@@ -22,8 +22,8 @@ namespace TELLERA.OAuthorization.Classes
                               $"&client_id={Encoding.UTF8.GetString(Credentials.Id)}" +
                               $"&token_access_type=offline";
         
-        protected override string AuthorizationUrl => DropBoxAuthUrl;
+        protected override string AuthorizationUrl => Environment.GetEnvironmentVariable("DROPBOX_AUTH_URL") ?? DropBoxAuthUrl;
 
-        protected override string TokenUrl => DropBoxTokenUrl;
+        protected override string TokenUrl => Environment.GetEnvironmentVariable("DROPBOX_TOKEN_URL") ?? DropBoxTokenUrl;
     }
 }

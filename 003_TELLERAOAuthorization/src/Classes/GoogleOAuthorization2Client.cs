@@ -27,8 +27,8 @@ namespace TELLERA.OAuthorization.Classes
             $"&redirect_uri={RedirectUri}" +
             $"&response_type=code&client_id={Encoding.UTF8.GetString(Credentials.Id)}";
 
-        protected override string AuthorizationUrl => GoogleDriveAuthUrl;
+        protected override string AuthorizationUrl => Environment.GetEnvironmentVariable("GOOGLE_AUTH_URL") ?? GoogleDriveAuthUrl;
 
-        protected override string TokenUrl => GoogleDriveTokenUrl;
+        protected override string TokenUrl => Environment.GetEnvironmentVariable("GOOGLE_TOKEN_URL") ?? GoogleDriveTokenUrl;
     }
 }

@@ -43,7 +43,11 @@ namespace TELLERA.OAuthorization.Classes
             {
                 listener.Start();
 
-                System.Diagnostics.Process.Start(url);
+                // Elsewhere than on Windows the desktop's opener starts the browser.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    System.Diagnostics.Process.Start("xdg-open", "\"" + url + "\"");
+                else
+                    System.Diagnostics.Process.Start(url);
 
                 var context = await Task.Run(() => listener.GetContextAsync(), token);
 
