@@ -48,9 +48,9 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Sftp
                     ? string.Join("/", folders.GetRange(0, i + 1).ToArray())
                     : folders[i];
                 var fulldirpath = "/" + newPath;
-                // FolderExists runs CompleteName again, so a path already under RemotePath is left
-                // as it is.
-                if (!FolderExists(fulldirpath))
+                // Each level is checked as the absolute path it is, without CompleteName, so the
+                // levels above RemotePath are found too.
+                if (!DoFolderExists(fulldirpath))
                     Client.CreateDirectory(fulldirpath);
             }
         }
