@@ -12,6 +12,7 @@ if [ -n "$missing" ]; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null || exit 1
 fi
 
+[ -x node_modules/.bin/s3rver ] || npm ci --silent --no-audit --no-fund || exit 1
 dotnet build Backend.slnx -nologo -v q || exit 1
 
 pids=()
@@ -60,6 +61,9 @@ CONF
 printf 'backup-secret\nbackup-secret\n' | smbpasswd -c "$hosts/smb.conf" -s -a backup-test >/dev/null
 setsid /usr/sbin/smbd --configfile="$hosts/smb.conf" --foreground --no-process-group &
 pids+=($!)
+# S3: s3rver on port 4568, with the bucket "backups".
+node_modules/.bin/s3rver -d "$hosts/s3" -a 127.0.0.1 -p 4568 --configure-bucket backups --silent &
+pids+=($!)
 
 # The sign-in services (Dropbox's and Google's), and the browser that follows their pages.
 services=http://127.0.0.1:8790
@@ -68,7 +72,7 @@ pids+=($!)
 export DROPBOX_AUTH_URL=$services/oauth2/authorize DROPBOX_TOKEN_URL=$services/oauth2/token
 export GOOGLE_AUTH_URL=$services/oauth2/authorize GOOGLE_TOKEN_URL=$services/oauth2/token
 export BROWSER=$PWD/stubs/browser/browser
-for port in 8790 2222 2121 445; do wait_for $port; done
+for port in 8790 2222 2121 445 4568; do wait_for $port; done
 
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 log=$(mktemp)

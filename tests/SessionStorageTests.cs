@@ -1,9 +1,14 @@
+using System.IO;
+using System.Linq;
+using TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes;
+using TELLERA.Clouds.Engine.CloudContexts.Amazon.Enums;
 using TELLERA.Clouds.Engine.CloudContexts.Cifs;
 using TELLERA.Clouds.Engine.CloudContexts.Common.Interfaces;
 using TELLERA.Clouds.Engine.CloudContexts.Ftp.Classes;
 using TELLERA.Clouds.Engine.CloudContexts.Sftp;
 using TELLERA.Clouds.Engine.Core;
 using TELLERA.Clouds.Engine.Core.Interfaces;
+using Xunit;
 
 namespace TELLERA.Tests
 {
@@ -59,5 +64,35 @@ namespace TELLERA.Tests
 
         protected override ICloudStreamContext StreamContext(ICloudConfig config) =>
             new CifsStreamCloud((CifsCloudConfig)config, new CifsSession((CifsCloudConfig)config, Logger), Logger);
+    }
+
+    /// <summary>
+    /// S3 against s3rver on 127.0.0.1:4568, bucket "backups", with 1 KB parts; s3rver checks the
+    /// access key, not the signature.
+    /// </summary>
+    public class S3StorageTests : StorageTests
+    {
+        protected override ICloudConfig Config(bool wrongPassword = false) => new S3CloudConfig
+        {
+            ServiceUrl = "http://127.0.0.1:4568", Protocol = S3Protocol.Http, AccessKey = wrongPassword ? "wrong" : "S3RVER",
+            SecretKey = "S3RVER", Bucket = "backups", Path = Folder,
+            MinPartSize = 1024, EncourageFileSize = 1024
+        };
+
+        protected override ICloudContext Context(ICloudConfig config) => new S3Cloud((S3CloudConfig)config, Logger);
+
+        protected override ICloudStreamContext StreamContext(ICloudConfig config) => new S3StreamCloud((S3CloudConfig)config, Logger);
+
+        [Fact]
+        public void UploadsAFileOverThePartSizeInParts()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Folder + ".bak");
+            var content = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
+            File.WriteAllBytes(file, content);
+            var provider = Provider();
+
+            Assert.Single(provider.Upload(new[] { file }));
+            Assert.Equal(content.Skip(1000).Take(1500), provider.ReadBytesFromFile(Folder + "/" + Folder + ".bak", 1000, 1500));
+        }
     }
 }

@@ -121,7 +121,9 @@ namespace TELLERA.Tests
             var provider = Provider();
             Assert.False(provider.FolderExists("x"));
             provider.PrepareFolder("x");
+            provider.Upload(new List<string> { LocalFile("a.bak", "a") }, "x");
             Assert.True(provider.FolderExists("x"));
+            provider.Delete(new[] { "x/a.bak" });
             provider.DeleteFolder("x");
             Assert.False(provider.FolderExists("x"));
         }
@@ -130,9 +132,10 @@ namespace TELLERA.Tests
         public void ReadsAByteRange()
         {
             var provider = WithFiles("a.bak");
-            Assert.Equal("tent", Encoding.UTF8.GetString(provider.ReadBytesFromFile("a.bak", 3, 4)));
-            Assert.Equal("a.bak", Encoding.UTF8.GetString(provider.ReadBytesFromFile(provider.List().Single(), 11, 5)));
-            Assert.ThrowsAny<CloudException>(() => provider.ReadBytesFromFile("a.bak", 10, 10));
+            var file = provider.List().Single();
+            Assert.Equal("tent", Encoding.UTF8.GetString(provider.ReadBytesFromFile(file.Path + "/" + file.Name, 3, 4)));
+            Assert.Equal("a.bak", Encoding.UTF8.GetString(provider.ReadBytesFromFile(file, 11, 5)));
+            Assert.ThrowsAny<CloudException>(() => provider.ReadBytesFromFile(file, 10, 10));
         }
 
         [Fact]
@@ -177,7 +180,7 @@ namespace TELLERA.Tests
         {
             var provider = WithFiles("a.bak");
             Assert.Empty(provider.Upload(new List<string> { LocalFile("a.bak", "again") }));
-            Assert.Equal("content of a.bak", Encoding.UTF8.GetString(provider.ReadBytesFromFile("a.bak", 0, 16)));
+            Assert.Equal("content of a.bak", Encoding.UTF8.GetString(provider.ReadBytesFromFile(provider.List().Single(), 0, 16)));
 
             var error = Assert.Throws<CloudException>(() => provider.Download("missing.bak", Path.Combine(_local, "restore"), false));
             Assert.Equal("Cannot find the file in the cloud.", error.Message);

@@ -405,7 +405,8 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
                 }
             }
 
-            // The result is null when no segment of the requested path matched any node.
+            // The result is null when no segment of the requested path matched any node; List
+            // gives an empty list then.
             if( requestedKnot == null )
             {
                 return null;
@@ -571,7 +572,15 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
                                 Logger.Error( Resources.S3Cloud_InternalDownload_Cannot_read_from_stream );
                             }
 
-                            totalReadedbytes += response.ResponseStream.Read(bytes, totalReadedbytes, length - totalReadedbytes);
+                            int readed = response.ResponseStream.Read(bytes, totalReadedbytes, length - totalReadedbytes);
+                            // The object may end before the range does; the short read is reported
+                            // below.
+                            if( readed == 0 )
+                            {
+                                break;
+                            }
+
+                            totalReadedbytes += readed;
                         }
                     }
                     catch( AmazonS3Exception s )
@@ -951,7 +960,7 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
             // no prefix was sent.
             string requestedPath = remotePath == null ? Config.Path : CompleteName(remotePath);
 
-            return Structurize( flatList, recursive, requestedPath ).ToList();
+            return ( Structurize( flatList, recursive, requestedPath ) ?? Enumerable.Empty<CloudItemInfo>() ).ToList();
         }
 
         #endregion
