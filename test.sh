@@ -64,6 +64,10 @@ pids+=($!)
 # S3: s3rver on port 4568, with the bucket "backups".
 node_modules/.bin/s3rver -d "$hosts/s3" -a 127.0.0.1 -p 4568 --configure-bucket backups --silent &
 pids+=($!)
+# Azure blobs: Azurite's blob service on port 10000, for the storage emulator's account.
+node_modules/.bin/azurite-blob --blobHost 127.0.0.1 --blobPort 10000 --location "$hosts/azurite" --skipApiVersionCheck \
+  --loose --silent --disableTelemetry &
+pids+=($!)
 
 # The sign-in services (Dropbox's and Google's), and the browser that follows their pages.
 services=http://127.0.0.1:8790
@@ -72,7 +76,7 @@ pids+=($!)
 export DROPBOX_AUTH_URL=$services/oauth2/authorize DROPBOX_TOKEN_URL=$services/oauth2/token
 export GOOGLE_AUTH_URL=$services/oauth2/authorize GOOGLE_TOKEN_URL=$services/oauth2/token
 export BROWSER=$PWD/stubs/browser/browser
-for port in 8790 2222 2121 445 4568; do wait_for $port; done
+for port in 8790 2222 2121 445 4568 10000; do wait_for $port; done
 
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 log=$(mktemp)

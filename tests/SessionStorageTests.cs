@@ -2,11 +2,14 @@ using System.IO;
 using System.Linq;
 using TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes;
 using TELLERA.Clouds.Engine.CloudContexts.Amazon.Enums;
+using TELLERA.Clouds.Engine.CloudContexts.Azure;
 using TELLERA.Clouds.Engine.CloudContexts.Cifs;
 using TELLERA.Clouds.Engine.CloudContexts.Common.Interfaces;
 using TELLERA.Clouds.Engine.CloudContexts.Ftp.Classes;
 using TELLERA.Clouds.Engine.CloudContexts.Sftp;
+using TELLERA.Clouds.Engine.CloudProvider.Interfaces;
 using TELLERA.Clouds.Engine.Core;
+using TELLERA.Clouds.Engine.Core.Exceptions;
 using TELLERA.Clouds.Engine.Core.Interfaces;
 using Xunit;
 
@@ -93,6 +96,45 @@ namespace TELLERA.Tests
 
             Assert.Single(provider.Upload(new[] { file }));
             Assert.Equal(content.Skip(1000).Take(1500), provider.ReadBytesFromFile(Folder + "/" + Folder + ".bak", 1000, 1500));
+        }
+    }
+
+    /// <summary>
+    /// Azure blobs against Azurite's blob service on 127.0.0.1:10000, a container a test. Azure
+    /// overwrites an existing blob, and the emulator's key is fixed: its refusals are a missing blob
+    /// and a key that is not Base64.
+    /// </summary>
+    public class AzureStorageTests : StorageTests
+    {
+        protected override ICloudConfig Config(bool wrongPassword = false) => new AzureCloudConfig
+        {
+            Emulator = !wrongPassword, AccountName = "devstoreaccount1", AccountKey = wrongPassword ? "not a key" : null, Container = Folder
+        };
+
+        protected override ICloudContext Context(ICloudConfig config) => new AzureCloud((AzureCloudConfig)config, Logger);
+
+        protected override ICloudStreamContext StreamContext(ICloudConfig config) => new AzureStreamCloud((AzureCloudConfig)config, Logger);
+
+        [Fact]
+        public void ListsTheContainers()
+        {
+            Assert.Contains(Folder, ((IContainerableCloudProvider)Provider()).GetContainerList());
+        }
+
+        [Fact]
+        public override void RefusesAnExistingRemoteFileAndAMissingOne()
+        {
+            var provider = WithFiles("a.bak");
+            var error = Assert.Throws<CloudException>(() => provider.Delete(new[] { "missing.bak" }));
+            Assert.Equal("Cannot delete file from the server", error.Message);
+            error = Assert.Throws<CloudException>(() => provider.Download("missing.bak", Path.GetTempPath(), false));
+            Assert.Equal("Cannot find the file in the cloud.", error.Message);
+        }
+
+        [Fact]
+        public override void AWrongPasswordEndsInACloudException()
+        {
+            Assert.Equal("Account key is not valid", Assert.Throws<CloudException>(() => Provider(wrongPassword: true).Test()).Message);
         }
     }
 }

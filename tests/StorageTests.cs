@@ -44,7 +44,8 @@ namespace TELLERA.Tests
 
         protected ICloudProvider Provider(bool wrongPassword = false)
         {
-            var provider = new CloudProvider(Context(Config(wrongPassword)), Logger);
+            var context = Context(Config(wrongPassword));
+            var provider = context is IContainerableCloudContext containerable ? new ContainerableCloudProvider(containerable, Logger) : new CloudProvider(context, Logger);
             provider.Progress += _progress.Add;
             return provider;
         }
@@ -63,7 +64,7 @@ namespace TELLERA.Tests
             return file;
         }
 
-        private ICloudProvider WithFiles(params string[] names)
+        protected ICloudProvider WithFiles(params string[] names)
         {
             var provider = Provider();
             Assert.Equal(names.Length, provider.Upload(names.Select(name => LocalFile(name, "content of " + name)).ToList()).Count);
@@ -133,7 +134,7 @@ namespace TELLERA.Tests
         {
             var provider = WithFiles("a.bak");
             var file = provider.List().Single();
-            Assert.Equal("tent", Encoding.UTF8.GetString(provider.ReadBytesFromFile(file.Path + "/" + file.Name, 3, 4)));
+            Assert.Equal("tent", Encoding.UTF8.GetString(provider.ReadBytesFromFile(string.IsNullOrEmpty(file.Path) ? file.Name : file.Path + "/" + file.Name, 3, 4)));
             Assert.Equal("a.bak", Encoding.UTF8.GetString(provider.ReadBytesFromFile(file, 11, 5)));
             Assert.ThrowsAny<CloudException>(() => provider.ReadBytesFromFile(file, 10, 10));
         }
@@ -176,7 +177,7 @@ namespace TELLERA.Tests
         }
 
         [Fact]
-        public void RefusesAnExistingRemoteFileAndAMissingOne()
+        public virtual void RefusesAnExistingRemoteFileAndAMissingOne()
         {
             var provider = WithFiles("a.bak");
             Assert.Empty(provider.Upload(new List<string> { LocalFile("a.bak", "again") }));
@@ -187,7 +188,7 @@ namespace TELLERA.Tests
         }
 
         [Fact]
-        public void AWrongPasswordEndsInACloudException()
+        public virtual void AWrongPasswordEndsInACloudException()
         {
             Assert.ThrowsAny<CloudException>(() => Provider(wrongPassword: true).List());
         }

@@ -233,8 +233,15 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Azure
                                                                 {
                                                                     throw new AbortCloudException();
                                                                 }
-                                                                totalReadedbytes += str.Read(buffer, totalReadedbytes,
-                                                                                             length - totalReadedbytes);
+                                                                int readed = str.Read(buffer, totalReadedbytes,
+                                                                                      length - totalReadedbytes);
+                                                                // The blob may end before the range does; the
+                                                                // short read is reported below.
+                                                                if (readed == 0)
+                                                                {
+                                                                    break;
+                                                                }
+                                                                totalReadedbytes += readed;
                                                             }
                                                         }
                                                     }
