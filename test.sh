@@ -66,7 +66,7 @@ node_modules/.bin/s3rver -d "$hosts/s3" -a 127.0.0.1 -p 4568 --configure-bucket 
 pids+=($!)
 # Azure blobs: Azurite's blob service on port 10000, for the storage emulator's account.
 node_modules/.bin/azurite-blob --blobHost 127.0.0.1 --blobPort 10000 --location "$hosts/azurite" --skipApiVersionCheck \
-  --loose --silent --disableTelemetry &
+  --loose --silent --disableTelemetry >/dev/null &
 pids+=($!)
 
 # The sign-in services (Dropbox's and Google's), and the browser that follows their pages.
