@@ -1,5 +1,5 @@
 // Stand-in host for the web services that cannot be reached here: serves them on 127.0.0.1.
-// Usage: CloudServices.exe --port N [--expires SECONDS] [--client ID:SECRET]...
+// Usage: CloudServices.exe --port N [--data FOLDER] [--expires SECONDS] [--client ID:SECRET]...
 using System;
 using System.Net;
 using System.Threading;
@@ -8,6 +8,11 @@ namespace CloudServices
 {
     internal static class Program
     {
+        /// <summary>
+        /// The folder where the storage services keep their files.
+        /// </summary>
+        internal static string Data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CloudServices");
+
         private static void Main(string[] args)
         {
             var port = 8790;
@@ -17,6 +22,7 @@ namespace CloudServices
                 {
                     case "--port": port = int.Parse(args[i + 1]); break;
                     case "--expires": SignIn.ExpiresIn = int.Parse(args[i + 1]); break;
+                    case "--data": Data = args[i + 1]; break;
                     case "--client":
                         var client = args[i + 1].Split(':');
                         SignIn.Clients[client[0]] = client[1];
@@ -26,6 +32,7 @@ namespace CloudServices
 
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            System.IO.Directory.CreateDirectory(Data);
             listener.Start();
             Console.WriteLine($"Listening on http://127.0.0.1:{port}/");
             while (true)
@@ -39,11 +46,22 @@ namespace CloudServices
         {
             try
             {
-                switch (context.Request.Url.AbsolutePath)
+                var path = context.Request.Url.AbsolutePath;
+                if (path == "/oauth2/authorize")
                 {
-                    case "/oauth2/authorize": SignIn.Authorize(context); break;
-                    case "/oauth2/token": SignIn.Token(context); break;
-                    default: Reply(context, 404, "text/plain", "Not found"); break;
+                    SignIn.Authorize(context);
+                }
+                else if (path == "/oauth2/token")
+                {
+                    SignIn.Token(context);
+                }
+                else if (path.StartsWith("/drive/v3/files") || path.StartsWith("/upload/drive/v3/files"))
+                {
+                    Drive.Handle(context);
+                }
+                else
+                {
+                    Reply(context, 404, "text/plain", "Not found");
                 }
             }
             catch (Exception ex)
@@ -55,7 +73,11 @@ namespace CloudServices
 
         internal static void Reply(HttpListenerContext context, int status, string contentType, string body)
         {
-            var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+            Reply(context, status, contentType, System.Text.Encoding.UTF8.GetBytes(body));
+        }
+
+        internal static void Reply(HttpListenerContext context, int status, string contentType, byte[] bytes)
+        {
             context.Response.StatusCode = status;
             context.Response.ContentType = contentType;
             context.Response.ContentLength64 = bytes.Length;

@@ -2,7 +2,8 @@
 // endpoint). The authorize page redirects to the redirect URI with a fresh code, or with error= when
 // the client is unknown. The token endpoint issues access and refresh tokens for a code it gave out
 // and for a refresh token it issued; it refuses a bad grant with a JSON error, and an unknown client
-// or wrong secret with a plain-text 401.
+// or wrong secret with a plain-text 401. A token carries the scope that the authorize page was asked
+// for, and the APIs check it.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -15,19 +16,26 @@ namespace CloudServices
     internal static class SignIn
     {
         public static readonly ConcurrentDictionary<string, string> Clients = new ConcurrentDictionary<string, string>();
-        private static readonly ConcurrentDictionary<string, string> Codes = new ConcurrentDictionary<string, string>();
-        private static readonly ConcurrentDictionary<string, string> RefreshTokens = new ConcurrentDictionary<string, string>();
-        private static readonly ConcurrentDictionary<string, string> AccessTokens = new ConcurrentDictionary<string, string>();
+        private static readonly ConcurrentDictionary<string, Grant> Codes = new ConcurrentDictionary<string, Grant>();
+        private static readonly ConcurrentDictionary<string, Grant> RefreshTokens = new ConcurrentDictionary<string, Grant>();
+        private static readonly ConcurrentDictionary<string, Grant> AccessTokens = new ConcurrentDictionary<string, Grant>();
 
         public static int ExpiresIn = 3600;
 
+        private class Grant
+        {
+            public string Client;
+            public string Scope;
+        }
+
         /// <summary>
-        /// Whether an Authorization header carries an access token that this service issued.
+        /// The scope of the access token that an Authorization header carries, "" for a token
+        /// asked for without one, or null when this service did not issue the token.
         /// </summary>
-        public static bool IsIssued(string authorization)
+        public static string ScopeOf(string authorization)
         {
             return authorization != null && authorization.StartsWith("Bearer ")
-                && AccessTokens.ContainsKey(authorization.Substring("Bearer ".Length));
+                && AccessTokens.TryGetValue(authorization.Substring("Bearer ".Length), out var grant) ? grant.Scope : null;
         }
 
         public static void Authorize(HttpListenerContext context)
@@ -39,7 +47,7 @@ namespace CloudServices
             if (Clients.ContainsKey(client))
             {
                 var code = NewToken();
-                Codes[code] = client;
+                Codes[code] = new Grant { Client = client, Scope = query["scope"] ?? "" };
                 answer = "code=" + code;
             }
             else
@@ -67,11 +75,11 @@ namespace CloudServices
                 return;
             }
 
-            string owner = null;
+            Grant grant = null;
             var granted = form["grant_type"] == "authorization_code"
-                ? Codes.TryRemove(form["code"] ?? "", out owner)
-                : form["grant_type"] == "refresh_token" && RefreshTokens.TryGetValue(form["refresh_token"] ?? "", out owner);
-            if (!granted || owner != client)
+                ? Codes.TryRemove(form["code"] ?? "", out grant)
+                : form["grant_type"] == "refresh_token" && RefreshTokens.TryGetValue(form["refresh_token"] ?? "", out grant);
+            if (!granted || grant.Client != client)
             {
                 Program.Reply(context, 400, "application/json", JsonConvert.SerializeObject(new
                 {
@@ -82,12 +90,12 @@ namespace CloudServices
             }
 
             var accessToken = NewToken();
-            AccessTokens[accessToken] = client;
+            AccessTokens[accessToken] = grant;
             string refreshToken = null;
             if (form["grant_type"] == "authorization_code")
             {
                 refreshToken = NewToken();
-                RefreshTokens[refreshToken] = client;
+                RefreshTokens[refreshToken] = grant;
             }
 
             Program.Reply(context, 200, "application/json", JsonConvert.SerializeObject(new

@@ -15,9 +15,10 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
         private const string JsonUtf8Content = "application/json; charset=UTF-8";
 
         private readonly WebProxy? _proxy;
-        private const string ApiUrl = "https://www.googleapis.com";
+        // GOOGLE_API_URL, when set, names another address of the API.
+        private static readonly string ApiUrl = Environment.GetEnvironmentVariable("GOOGLE_API_URL") ?? "https://www.googleapis.com";
         private const string FilesUrl = "/drive/v3/files";
-        private const string ApiFilesUrl = ApiUrl + FilesUrl;
+        private static readonly string ApiFilesUrl = ApiUrl + FilesUrl;
         private const string Upload = "upload";
         private const string ParentFilter = "'{0}' in parents";
         private const string TitleFilter = "name='{0}'";

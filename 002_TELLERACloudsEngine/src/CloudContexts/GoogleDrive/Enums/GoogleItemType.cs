@@ -1,0 +1,8 @@
+namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Enums
+{
+    public enum GoogleItemType
+    {
+        File,
+        Folder
+    }
+}
