@@ -69,14 +69,15 @@ node_modules/.bin/azurite-blob --blobHost 127.0.0.1 --blobPort 10000 --location 
   --loose --silent --disableTelemetry >/dev/null &
 pids+=($!)
 
-# The sign-in services (Dropbox's and Google's), the Drive API, and the browser that follows the
-# sign-in pages.
+# The sign-in services (Dropbox's and Google's), the Drive and Dropbox APIs, and the browser that
+# follows the sign-in pages.
 services=http://127.0.0.1:8790
 mono stubs/CloudServices/bin/Debug/net48/CloudServices.exe --port 8790 --data "$hosts/services" --expires 2 \
   --client backend-test:backend-secret >/dev/null &
 pids+=($!)
 export DROPBOX_AUTH_URL=$services/oauth2/authorize DROPBOX_TOKEN_URL=$services/oauth2/token
 export GOOGLE_AUTH_URL=$services/oauth2/authorize GOOGLE_TOKEN_URL=$services/oauth2/token GOOGLE_API_URL=$services
+export DROPBOX_API_URL=$services DROPBOX_CONTENT_URL=$services
 export BROWSER=$PWD/stubs/browser/browser
 for port in 8790 2222 2121 445 4568 10000; do wait_for $port; done
 

@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using TELLERA.Clouds.Engine.CloudContexts.Common.Interfaces;
+using TELLERA.Clouds.Engine.CloudContexts.Dropbox.Classes;
 using TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes;
 using TELLERA.Clouds.Engine.Core.Classes;
 using TELLERA.Clouds.Engine.Core.Exceptions;
@@ -56,16 +57,68 @@ namespace TELLERA.Tests
         [Fact]
         public void ATokenWithoutTheDriveScopeIsRefused()
         {
-            var request = (HttpWebRequest)WebRequest.Create(Environment.GetEnvironmentVariable("GOOGLE_AUTH_URL") + "?client_id=backend-test&redirect_uri=http://127.0.0.1/");
+            _refreshToken = SignIn(OAuthorizationFactory.CreateGoogleAuthorization2Client(Credentials, null), "GOOGLE_AUTH_URL", "");
+            Assert.Throws<AccessDeniedCloudException>(() => Provider().List());
+        }
+
+        /// <summary>
+        /// A refresh token for the scope, from a code that the sign-in page gives without a browser.
+        /// </summary>
+        internal static string SignIn(IOAuthorization2Client client, string authorizeUrlVariable, string scope)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(Environment.GetEnvironmentVariable(authorizeUrlVariable)
+                + "?client_id=backend-test&redirect_uri=http://127.0.0.1/&scope=" + Uri.EscapeDataString(scope));
             request.AllowAutoRedirect = false;
-            string code;
             using (var response = request.GetResponse())
             {
-                code = Regex.Match(response.Headers["Location"], "code=(\\w+)").Groups[1].Value;
+                return client.GetAutorizationToken(Regex.Match(response.Headers["Location"], "code=(\\w+)").Groups[1].Value).RefreshToken;
             }
+        }
+    }
 
-            _refreshToken = OAuthorizationFactory.CreateGoogleAuthorization2Client(Credentials, null).GetAutorizationToken(code).RefreshToken;
-            Assert.Throws<AccessDeniedCloudException>(() => Provider().List());
+    /// <summary>
+    /// Dropbox against the stand-in Dropbox API, signed in through the stand-in sign-in service.
+    /// </summary>
+    public class DropboxStorageTests : StorageTests
+    {
+        private static readonly IDropboxOAuthCredentials Credentials = OAuthorizationFactory.CreateDropboxOAuthCredentials(
+            Encoding.UTF8.GetBytes("backend-test"), Encoding.UTF8.GetBytes("backend-secret"));
+
+        private static readonly Lazy<string> RefreshToken = new Lazy<string>(() =>
+            GoogleDriveStorageTests.SignIn(OAuthorizationFactory.CreateDropboxAuthorization2Client(Credentials, null), "DROPBOX_AUTH_URL", ""));
+
+        private string _refreshToken;
+
+        protected override ICloudConfig Config(bool wrongPassword = false) => new DropboxCloudConfig
+        {
+            Path = "/" + Folder, RefreshToken = wrongPassword ? "refused" : _refreshToken ?? RefreshToken.Value
+        };
+
+        protected override ICloudContext Context(ICloudConfig config) => new DropboxCloud((DropboxCloudConfig)config, Logger, Credentials);
+
+        protected override ICloudStreamContext StreamContext(ICloudConfig config) => new DropboxStreamCloud((DropboxCloudConfig)config, Logger, Credentials);
+
+        [Fact]
+        public void UploadsALargeFileInASessionAndListsPageByPage()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Folder + ".bak");
+            var content = Enumerable.Range(0, CloudConsts.BufferSize * 2 + 3000).Select(i => (byte)(i % 251)).ToArray();
+            File.WriteAllBytes(file, content);
+            var provider = WithFiles("a.bak", "b.bak", "c.bak");
+
+            Assert.Single(provider.Upload(new[] { file }));
+            var uploaded = provider.List().Single(item => item.Name == Folder + ".bak");
+            Assert.Equal(content.Length, uploaded.FileSize);
+            Assert.Equal(content.Skip(CloudConsts.BufferSize * 2 - 10).Take(2000), provider.ReadBytesFromFile(uploaded, CloudConsts.BufferSize * 2 - 10, 2000));
+        }
+
+        [Fact]
+        public void ATokenWithoutTheWriteScopeIsRefused()
+        {
+            _refreshToken = GoogleDriveStorageTests.SignIn(OAuthorizationFactory.CreateDropboxAuthorization2Client(Credentials, null), "DROPBOX_AUTH_URL", "files.content.read");
+            var provider = Provider();
+            Assert.Empty(provider.List());
+            Assert.Throws<AccessDeniedCloudException>(() => provider.PrepareFolder("y"));
         }
     }
 }

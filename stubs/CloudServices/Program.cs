@@ -59,6 +59,10 @@ namespace CloudServices
                 {
                     Drive.Handle(context);
                 }
+                else if (path.StartsWith("/2/"))
+                {
+                    Dropbox.Handle(context);
+                }
                 else
                 {
                     Reply(context, 404, "text/plain", "Not found");
@@ -67,7 +71,13 @@ namespace CloudServices
             catch (Exception ex)
             {
                 Console.Error.WriteLine(ex);
-                Reply(context, 500, "text/plain", ex.Message);
+                try
+                {
+                    Reply(context, 500, "text/plain", ex.Message);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
         }
 

@@ -13,76 +13,34 @@ using TELLERA.OAuthorization.Interfaces;
 namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
 {
     /// <summary>
-    /// What the Google Drive contexts share: the Drive client, signed in with the access token that
-    /// the config's refresh token gives, renewed when it expires while the refresh timer runs;
-    /// paths under the config's path; the uploads' first steps and the folder calls.
+    /// What the Google Drive contexts share: the Drive client, signed in through the Google sign-in
+    /// client; paths under the config's path; the uploads' first steps and the folder calls.
     /// </summary>
-    public class GoogleDriveBaseCloud : CloudBase
+    public class GoogleDriveBaseCloud : OAuthCloudBase
     {
-        private readonly GoogleOAuthorization2Client _authorization;
         private readonly GoogleDriveRequestFactory _factory;
         private GoogleDriveClient? _client;
-        private bool _refreshTimerStarted;
 
         protected GoogleDriveBaseCloud(GoogleDriveCloudConfig config, ICloudLogger logger, IOAuthorizationCredentials oAuthCredentials)
-            : base(logger)
+            : base(logger, new GoogleOAuthorization2Client(oAuthCredentials, Proxy(config)), config.RefreshToken!)
         {
-            Config = config ?? throw new ArgumentNullException(nameof(config));
+            Config = config;
             if (Config.Path == null || !Config.Path.StartsWith("/"))
             {
                 Config.Path = "/" + Config.Path;
             }
 
-            var proxy = Config.UseProxy
-                ? new WebProxy(Config.ProxyServer, Config.ProxyPort) { Credentials = new NetworkCredential(Config.ProxyUsername, Config.ProxyPassword) }
-                : null;
-            _authorization = new GoogleOAuthorization2Client(oAuthCredentials, proxy);
-            _authorization.AccessTokenExpiredEvent += RenewAccessToken;
-            _factory = new GoogleDriveRequestFactory(proxy);
+            _factory = new GoogleDriveRequestFactory(Proxy(config));
+        }
+
+        private static WebProxy? Proxy(GoogleDriveCloudConfig config)
+        {
+            return CreateProxy(config.UseProxy, config.ProxyServer, config.ProxyPort, config.ProxyUsername, config.ProxyPassword);
         }
 
         protected GoogleDriveCloudConfig Config { get; }
 
-        private protected GoogleDriveClient Client => _client ??= new GoogleDriveClient(_factory) { AccessToken = RefreshAccessToken() };
-
-        private string RefreshAccessToken()
-        {
-            var accessToken = _authorization.RefreshAccessToken(Config.RefreshToken);
-            return string.IsNullOrEmpty(accessToken) ? throw new CloudException(Resources.Access_token_is_empty_) : accessToken;
-        }
-
-        private void RenewAccessToken()
-        {
-            try
-            {
-                Logger.Info(Resources.Access_token_needs_to_be_renewed);
-                Client.AccessToken = RefreshAccessToken();
-                Logger.Info(Resources.Access_token_has_been_renewed_successfully);
-            }
-            catch (Exception e)
-            {
-                Logger.Error(e.Message);
-            }
-        }
-
-        /// <summary>
-        /// Signs in first, so the timer runs to the expiry of this access token.
-        /// </summary>
-        protected void StartRefreshTimer()
-        {
-            _ = Client;
-            _authorization.StartRefreshTimer();
-            _refreshTimerStarted = true;
-        }
-
-        protected void StopRefreshTimer()
-        {
-            if (_refreshTimerStarted)
-            {
-                _authorization.StopRefreshTimer();
-                _refreshTimerStarted = false;
-            }
-        }
+        private protected GoogleDriveClient Client => _client ??= new GoogleDriveClient(_factory, () => AccessToken);
 
         protected string CompleteName(string name)
         {

@@ -28,14 +28,14 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
         private const int ResumeIncomplete = 308;
 
         private readonly IGoogleDriveRequestFactory _factory;
+        private readonly Func<string> _accessToken;
         private readonly List<GoogleDriveFolderMapItem> _folders = new List<GoogleDriveFolderMapItem> { new GoogleDriveFolderMapItem("root") };
 
-        public GoogleDriveClient(IGoogleDriveRequestFactory factory)
+        public GoogleDriveClient(IGoogleDriveRequestFactory factory, Func<string> accessToken)
         {
             _factory = factory;
+            _accessToken = accessToken;
         }
-
-        public string? AccessToken { get; set; }
 
         /// <summary>
         /// A page of the folder's items, newest first, modified before date unless it is default.
@@ -188,7 +188,7 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
 
         private HttpWebResponse GetResponse(WebRequest request, byte[]? body = null)
         {
-            request.Headers[HttpRequestHeader.Authorization] = "Bearer " + AccessToken;
+            request.Headers[HttpRequestHeader.Authorization] = "Bearer " + _accessToken();
             if (body != null)
             {
                 using (var stream = request.GetRequestStream())
