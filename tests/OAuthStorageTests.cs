@@ -22,12 +22,14 @@ namespace TELLERA.Tests
     /// </summary>
     public class GoogleDriveStorageTests : StorageTests
     {
-        private static readonly IGoogleDriveOAuthCredentials Credentials = OAuthorizationFactory.CreateGoogleDriveOAuthCredentials(
+        private static readonly IGoogleDriveOAuthCredentials GoogleCredentials = OAuthorizationFactory.CreateGoogleDriveOAuthCredentials(
             Encoding.UTF8.GetBytes("backend-test"), Encoding.UTF8.GetBytes("backend-secret"));
+
+        protected override IOAuthorizationCredentials Credentials => GoogleCredentials;
 
         private static readonly Lazy<string> RefreshToken = new Lazy<string>(() =>
         {
-            var client = OAuthorizationFactory.CreateGoogleAuthorization2Client(Credentials, null);
+            var client = OAuthorizationFactory.CreateGoogleAuthorization2Client(GoogleCredentials, null);
             return client.GetAutorizationToken(client.GetAuthorizationCode(CancellationToken.None)).RefreshToken;
         });
 
@@ -38,9 +40,7 @@ namespace TELLERA.Tests
             Path = "/" + Folder, RefreshToken = wrongPassword ? "refused" : _refreshToken ?? RefreshToken.Value
         };
 
-        protected override ICloudContext Context(ICloudConfig config) => new GoogleDriveCloud((GoogleDriveCloudConfig)config, Logger, Credentials);
 
-        protected override ICloudStreamContext StreamContext(ICloudConfig config) => new GoogleDriveStreamCloud((GoogleDriveCloudConfig)config, Logger, Credentials);
 
         [Fact]
         public void UploadsAFileOverTheBufferSizeResumably()
@@ -57,7 +57,7 @@ namespace TELLERA.Tests
         [Fact]
         public void ATokenWithoutTheDriveScopeIsRefused()
         {
-            _refreshToken = SignIn(OAuthorizationFactory.CreateGoogleAuthorization2Client(Credentials, null), "GOOGLE_AUTH_URL", "");
+            _refreshToken = SignIn(OAuthorizationFactory.CreateGoogleAuthorization2Client(GoogleCredentials, null), "GOOGLE_AUTH_URL", "");
             Assert.Throws<AccessDeniedCloudException>(() => Provider().List());
         }
 
@@ -81,11 +81,13 @@ namespace TELLERA.Tests
     /// </summary>
     public class DropboxStorageTests : StorageTests
     {
-        private static readonly IDropboxOAuthCredentials Credentials = OAuthorizationFactory.CreateDropboxOAuthCredentials(
+        private static readonly IDropboxOAuthCredentials DropboxCredentials = OAuthorizationFactory.CreateDropboxOAuthCredentials(
             Encoding.UTF8.GetBytes("backend-test"), Encoding.UTF8.GetBytes("backend-secret"));
 
+        protected override IOAuthorizationCredentials Credentials => DropboxCredentials;
+
         private static readonly Lazy<string> RefreshToken = new Lazy<string>(() =>
-            GoogleDriveStorageTests.SignIn(OAuthorizationFactory.CreateDropboxAuthorization2Client(Credentials, null), "DROPBOX_AUTH_URL", ""));
+            GoogleDriveStorageTests.SignIn(OAuthorizationFactory.CreateDropboxAuthorization2Client(DropboxCredentials, null), "DROPBOX_AUTH_URL", ""));
 
         private string _refreshToken;
 
@@ -94,9 +96,7 @@ namespace TELLERA.Tests
             Path = "/" + Folder, RefreshToken = wrongPassword ? "refused" : _refreshToken ?? RefreshToken.Value
         };
 
-        protected override ICloudContext Context(ICloudConfig config) => new DropboxCloud((DropboxCloudConfig)config, Logger, Credentials);
 
-        protected override ICloudStreamContext StreamContext(ICloudConfig config) => new DropboxStreamCloud((DropboxCloudConfig)config, Logger, Credentials);
 
         [Fact]
         public void UploadsALargeFileInASessionAndListsPageByPage()
@@ -115,7 +115,7 @@ namespace TELLERA.Tests
         [Fact]
         public void ATokenWithoutTheWriteScopeIsRefused()
         {
-            _refreshToken = GoogleDriveStorageTests.SignIn(OAuthorizationFactory.CreateDropboxAuthorization2Client(Credentials, null), "DROPBOX_AUTH_URL", "files.content.read");
+            _refreshToken = GoogleDriveStorageTests.SignIn(OAuthorizationFactory.CreateDropboxAuthorization2Client(DropboxCredentials, null), "DROPBOX_AUTH_URL", "files.content.read");
             var provider = Provider();
             Assert.Empty(provider.List());
             Assert.Throws<AccessDeniedCloudException>(() => provider.PrepareFolder("y"));

@@ -26,11 +26,7 @@ namespace TELLERA.Tests
             Password = wrongPassword ? "wrong" : "backup-secret", RemotePath = "/home/backup-test/" + Folder
         };
 
-        protected override ICloudContext Context(ICloudConfig config) =>
-            new SftpCloud((SftpCloudConfig)config, (ICloudSession<SftpClientBridge>)CloudCoreFactory.CreateCloudSession(config, Logger), Logger);
 
-        protected override ICloudStreamContext StreamContext(ICloudConfig config) =>
-            new SftpStreamCloud((SftpCloudConfig)config, new SftpSession(config, Logger), Logger);
     }
 
     /// <summary>
@@ -44,11 +40,7 @@ namespace TELLERA.Tests
             Password = wrongPassword ? "wrong" : "backup-secret", RemotePath = "/home/backup-test/" + Folder
         };
 
-        protected override ICloudContext Context(ICloudConfig config) =>
-            new FtpCloud((FtpCloudConfig)config, (ICloudSession<FluentFTP.FtpClient>)CloudCoreFactory.CreateCloudSession(config, Logger), Logger);
 
-        protected override ICloudStreamContext StreamContext(ICloudConfig config) =>
-            new FtpStreamCloud((FtpCloudConfig)config, new FtpSession(config, Logger), Logger);
     }
 
     /// <summary>
@@ -62,11 +54,7 @@ namespace TELLERA.Tests
             Password = wrongPassword ? "wrong" : "backup-secret", RemotePath = Folder
         };
 
-        protected override ICloudContext Context(ICloudConfig config) =>
-            new CifsCloud((CifsCloudConfig)config, (ICloudSession<CifsClient>)CloudCoreFactory.CreateCloudSession(config, Logger), Logger);
 
-        protected override ICloudStreamContext StreamContext(ICloudConfig config) =>
-            new CifsStreamCloud((CifsCloudConfig)config, new CifsSession((CifsCloudConfig)config, Logger), Logger);
     }
 
     /// <summary>
@@ -82,9 +70,7 @@ namespace TELLERA.Tests
             MinPartSize = 1024, EncourageFileSize = 1024
         };
 
-        protected override ICloudContext Context(ICloudConfig config) => new S3Cloud((S3CloudConfig)config, Logger);
 
-        protected override ICloudStreamContext StreamContext(ICloudConfig config) => new S3StreamCloud((S3CloudConfig)config, Logger);
 
         [Fact]
         public void UploadsAFileOverThePartSizeInParts()
@@ -111,9 +97,7 @@ namespace TELLERA.Tests
             Emulator = !wrongPassword, AccountName = "devstoreaccount1", AccountKey = wrongPassword ? "not a key" : null, Container = Folder
         };
 
-        protected override ICloudContext Context(ICloudConfig config) => new AzureCloud((AzureCloudConfig)config, Logger);
 
-        protected override ICloudStreamContext StreamContext(ICloudConfig config) => new AzureStreamCloud((AzureCloudConfig)config, Logger);
 
         [Fact]
         public void ListsTheContainers()

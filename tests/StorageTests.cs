@@ -5,20 +5,21 @@ using System.Linq;
 using System.Security.AccessControl;
 using System.Text;
 using TELLERA.Clouds.Engine.CloudContexts.Common.Interfaces;
-using TELLERA.Clouds.Engine.CloudProvider.Classes;
+using TELLERA.Clouds.Engine.CloudProvider;
 using TELLERA.Clouds.Engine.CloudProvider.Interfaces;
 using TELLERA.Clouds.Engine.Core.Classes;
 using TELLERA.Clouds.Engine.Core.Enums;
 using TELLERA.Clouds.Engine.Core.Exceptions;
 using TELLERA.Clouds.Engine.Core.Helpers;
 using TELLERA.Clouds.Engine.Core.Interfaces;
+using TELLERA.OAuthorization.Interfaces;
 using Xunit;
 
 namespace TELLERA.Tests
 {
     /// <summary>
-    /// The jobs of one storage type, through CloudProvider and CloudStreamProvider as the library's
-    /// callers use them, against the real server that the README's test command starts. Each test
+    /// The jobs of one storage type, through the providers that CloudProviderFactory builds, as the
+    /// library's callers get them, against the real server that the README's test command starts. Each test
     /// works in a remote folder of its own.
     /// </summary>
     public abstract class StorageTests
@@ -38,19 +39,19 @@ namespace TELLERA.Tests
         /// </summary>
         protected abstract ICloudConfig Config(bool wrongPassword = false);
 
-        protected abstract ICloudContext Context(ICloudConfig config);
-
-        protected abstract ICloudStreamContext StreamContext(ICloudConfig config);
+        /// <summary>
+        /// The caller's sign-in credentials, for the storage types that sign in.
+        /// </summary>
+        protected virtual IOAuthorizationCredentials Credentials => null;
 
         protected ICloudProvider Provider(bool wrongPassword = false)
         {
-            var context = Context(Config(wrongPassword));
-            var provider = context is IContainerableCloudContext containerable ? new ContainerableCloudProvider(containerable, Logger) : new CloudProvider(context, Logger);
+            var provider = CloudProviderFactory.CreateCloudProvider(Config(wrongPassword), Logger, Credentials);
             provider.Progress += _progress.Add;
             return provider;
         }
 
-        private ICloudStreamProvider StreamProvider() => new CloudStreamProvider(StreamContext(Config()));
+        private ICloudStreamProvider StreamProvider() => CloudProviderFactory.CreateCloudStreamProvider(Config(), Logger, Credentials);
 
         protected StorageTests()
         {

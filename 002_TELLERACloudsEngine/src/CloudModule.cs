@@ -89,7 +89,7 @@ namespace TELLERA.Clouds.Engine
                         case OAuthCompliantType.Dropbox:
                             return new DropBoxOAuthorization2Client(c.Resolve<IDropboxOAuthCredentials>(), proxy);
 
-                        case OAuthCompliantType.GoogleDrive:
+                        case OAuthCompliantType.Google:
                             return new GoogleOAuthorization2Client(c.Resolve<IGoogleDriveOAuthCredentials>(), proxy);
 
                         // Only Dropbox and Google Drive have sign-in clients here. Any other
