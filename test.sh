@@ -58,6 +58,7 @@ cat > "$hosts/smb.conf" <<CONF
   read only = no
   valid users = backup-test
 CONF
+service smbd stop >/dev/null 2>&1
 printf 'backup-secret\nbackup-secret\n' | smbpasswd -c "$hosts/smb.conf" -s -a backup-test >/dev/null
 setsid /usr/sbin/smbd --configfile="$hosts/smb.conf" --foreground --no-process-group &
 pids+=($!)

@@ -112,9 +112,11 @@ namespace TELLERA.Tests
         [Fact]
         public void DeletesFiles()
         {
-            var provider = WithFiles("a.bak", "b.bak", "c.bak");
-            provider.Delete(new[] { "a.bak", "b.bak" });
-            Assert.Equal("c.bak", provider.List().Single().Name);
+            var provider = WithFiles("a.bak", "b.bak", "c.bak", "d.bak");
+            provider.Delete(new[] { "a.bak" });
+            Assert.Equal(3, provider.List().Count);
+            provider.Delete(new[] { "b.bak", "c.bak" });
+            Assert.Equal("d.bak", provider.List().Single().Name);
         }
 
         [Fact]

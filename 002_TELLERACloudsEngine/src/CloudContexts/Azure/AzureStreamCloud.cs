@@ -20,10 +20,8 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Azure
     public class AzureStreamCloud : AzureBaseCloud, ICloudStreamContext
     {
         private readonly BaseStreamCloudHelper _helper;
-        private readonly Dictionary<int, string> _readers = new Dictionary<int, string>();
         private readonly SortedDictionary<long, string> _blocks = new SortedDictionary<long, string>();
         private CloudBlockBlob _blob;
-        private int _lastToken;
 
         public AzureStreamCloud(AzureCloudConfig config, ICloudLogger logger)
             : base(config, logger)
@@ -85,17 +83,12 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Azure
                 throw new CloudException(Resources.File_not_found_on_the_cloud);
             }
 
-            _readers[++_lastToken] = fileName;
-            return _lastToken;
+            return OpenToken(fileName);
         }
 
         public byte[] Read(int token, long offset, int length)
         {
-            if (!_readers.TryGetValue(token, out var fileName))
-            {
-                throw new UnknownTokenCloudException(token);
-            }
-
+            var fileName = TokenFile(token);
             var bytes = new byte[length];
             var read = Execute(() => InitBlobReference(fileName).DownloadRangeToByteArray(bytes, 0, offset, length, null, BlobRequestOptions, OperationContext));
             if (read != length)
@@ -104,14 +97,6 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Azure
             }
 
             return bytes;
-        }
-
-        public void Close(int token)
-        {
-            if (!_readers.Remove(token))
-            {
-                throw new UnknownTokenCloudException(token);
-            }
         }
     }
 }

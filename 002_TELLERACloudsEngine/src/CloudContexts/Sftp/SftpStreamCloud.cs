@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using TELLERA.Clouds.Engine.CloudContexts.Common.Interfaces;
 using TELLERA.Clouds.Engine.Core.Enums;
@@ -12,15 +11,13 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Sftp
 {
     /// <summary>
     /// A streamed upload writes each part at its offset into one remote file, opened at the start
-    /// and closed at the finish; streamed reads go by token. The session stays connected while a
-    /// file is open.
+    /// and closed at the finish, the session staying connected meanwhile; streamed reads go by
+    /// token.
     /// </summary>
     public class SftpStreamCloud : SftpBaseCloud, ICloudStreamContext
     {
         private readonly BaseStreamCloudHelper _helper;
-        private readonly Dictionary<int, Stream> _readers = new Dictionary<int, Stream>();
         private Stream _writer;
-        private int _lastToken;
 
         public SftpStreamCloud(SftpCloudConfig config, ICloudSession<SftpClientBridge> session, ICloudLogger logger)
             : base(config, session, logger)
@@ -67,47 +64,30 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Sftp
             _helper.FinishUpload();
             _writer?.Close();
             _writer = null;
-            DisconnectWhenIdle();
+            if (!InGroup && Session.IsConnected)
+            {
+                Session.Disconnect();
+            }
+
             OnCallback?.Invoke(CloudResponse.Closed);
         }
 
         public int OpenRead(string fileName)
         {
-            var remoteFile = CompleteName(fileName);
-            EnsureConnected();
-            _readers[++_lastToken] = SftpCloud.WithAccessCheck(() => Client.OpenRead(remoteFile));
-            return _lastToken;
+            return OpenToken(CompleteName(fileName));
         }
 
         public byte[] Read(int token, long offset, int length)
         {
-            if (!_readers.TryGetValue(token, out var reader))
+            var remoteFile = TokenFile(token);
+            return Session.Execute(() => SftpCloud.WithAccessCheck(() =>
             {
-                throw new UnknownTokenCloudException(token);
-            }
-
-            reader.Seek(offset, SeekOrigin.Begin);
-            return ReadBytes(reader, length);
-        }
-
-        public void Close(int token)
-        {
-            if (!_readers.TryGetValue(token, out var reader))
-            {
-                throw new UnknownTokenCloudException(token);
-            }
-
-            reader.Close();
-            _readers.Remove(token);
-            DisconnectWhenIdle();
-        }
-
-        private void DisconnectWhenIdle()
-        {
-            if (_writer == null && _readers.Count == 0 && !InGroup && Session.IsConnected)
-            {
-                Session.Disconnect();
-            }
+                using (var reader = Client.OpenRead(remoteFile))
+                {
+                    reader.Seek(offset, SeekOrigin.Begin);
+                    return ReadBytes(reader, length);
+                }
+            }));
         }
     }
 }

@@ -18,10 +18,8 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
     public class S3StreamCloud : S3BaseCloud, ICloudStreamContext
     {
         private readonly BaseStreamCloudHelper _helper;
-        private readonly Dictionary<int, string> _readers = new Dictionary<int, string>();
         private readonly List<PartETag> _parts = new List<PartETag>();
         private InitiateMultipartUploadResponse _upload;
-        private int _lastToken;
 
         public S3StreamCloud(S3CloudConfig config, ICloudLogger logger)
             : base(config, logger)
@@ -89,17 +87,12 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
                 throw new CloudException(Resources.File_not_found_on_the_cloud);
             }
 
-            _readers[++_lastToken] = remoteFile;
-            return _lastToken;
+            return OpenToken(remoteFile);
         }
 
         public byte[] Read(int token, long offset, int length)
         {
-            if (!_readers.TryGetValue(token, out var remoteFile))
-            {
-                throw new UnknownTokenCloudException(token);
-            }
-
+            var remoteFile = TokenFile(token);
             using (var response = Execute(() => Client.GetObject(new GetObjectRequest
             {
                 BucketName = Config.Bucket,
@@ -121,14 +114,6 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
                 }
 
                 return bytes;
-            }
-        }
-
-        public void Close(int token)
-        {
-            if (!_readers.Remove(token))
-            {
-                throw new UnknownTokenCloudException(token);
             }
         }
     }

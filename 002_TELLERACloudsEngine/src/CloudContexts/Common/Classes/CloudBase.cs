@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.AccessControl;
 using TELLERA.Clouds.Engine.Core.Classes;
@@ -14,6 +15,8 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Common.Classes
     /// </summary>
     public abstract class CloudBase
     {
+        private readonly Dictionary<int, string> _readers = new Dictionary<int, string>();
+        private int _lastToken;
         protected CloudBase(ICloudLogger logger)
         {
             Logger = logger ?? throw new ArgumentNullException(nameof(logger));
@@ -71,6 +74,28 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Common.Classes
             throw new NotSupportedException();
         }
     
+
+        /// <summary>
+        /// A token for the streamed reads of a file, named as the context reaches it.
+        /// </summary>
+        protected int OpenToken(string file)
+        {
+            _readers[++_lastToken] = file;
+            return _lastToken;
+        }
+
+        protected string TokenFile(int token)
+        {
+            return _readers.TryGetValue(token, out var file) ? file : throw new UnknownTokenCloudException(token);
+        }
+
+        public void Close(int token)
+        {
+            if (!_readers.Remove(token))
+            {
+                throw new UnknownTokenCloudException(token);
+            }
+        }
 
         /// <summary>
         /// Copies a file between a local and a remote stream in buffer-sized pieces, reporting each

@@ -22,9 +22,7 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Common.Classes
     public abstract class FileSessionCloud : SessionCloudBase
     {
         private readonly BaseStreamCloudHelper _helper;
-        private readonly Dictionary<int, string> _readers = new Dictionary<int, string>();
         private Stream _writer;
-        private int _lastToken;
 
         protected FileSessionCloud(ICloudSession session, ICloudLogger logger, string remotePath, string separator)
             : base(session, logger)
@@ -346,26 +344,13 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Common.Classes
                 throw new CloudException(Resources.File_not_found_on_the_cloud);
             }
 
-            _readers[++_lastToken] = remoteFile;
-            return _lastToken;
+            return OpenToken(remoteFile);
         }
 
         public byte[] Read(int token, long offset, int length)
         {
-            if (!_readers.TryGetValue(token, out var remoteFile))
-            {
-                throw new UnknownTokenCloudException(token);
-            }
-
+            var remoteFile = TokenFile(token);
             return ReadBytesFromFile(remoteFile, offset, length);
-        }
-
-        public void Close(int token)
-        {
-            if (!_readers.Remove(token))
-            {
-                throw new UnknownTokenCloudException(token);
-            }
         }
     }
 }

@@ -18,10 +18,8 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Dropbox.Classes
     public class DropboxStreamCloud : DropboxBaseCloud, ICloudStreamContext
     {
         private readonly BaseStreamCloudHelper _helper;
-        private readonly Dictionary<int, string> _readers = new Dictionary<int, string>();
         private string? _remoteFile;
         private string? _sessionId;
-        private int _lastToken;
 
         public DropboxStreamCloud(DropboxCloudConfig config, ICloudLogger logger, IOAuthorizationCredentials oAuthCredentials)
             : base(config, logger, oAuthCredentials)
@@ -77,21 +75,12 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Dropbox.Classes
                 throw new CloudException(Resources.File_not_found_on_the_cloud);
             }
 
-            _readers[++_lastToken] = CompleteName(fileName);
-            return _lastToken;
+            return OpenToken(CompleteName(fileName));
         }
 
         public byte[] Read(int token, long offset, int length)
         {
-            return _readers.TryGetValue(token, out var remoteFile) ? ReadRange(remoteFile, offset, length) : throw new UnknownTokenCloudException(token);
-        }
-
-        public void Close(int token)
-        {
-            if (!_readers.Remove(token))
-            {
-                throw new UnknownTokenCloudException(token);
-            }
+            return ReadRange(TokenFile(token), offset, length);
         }
     }
 }

@@ -19,10 +19,8 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
     public class GoogleDriveStreamCloud : GoogleDriveBaseCloud, ICloudStreamContext
     {
         private readonly GoogleDriveCloudStreamHelper _helper;
-        private readonly Dictionary<int, string> _readers = new Dictionary<int, string>();
         private string? _uploadUrl;
         private long _sentBytes;
-        private int _lastToken;
 
         public GoogleDriveStreamCloud(GoogleDriveCloudConfig config, ICloudLogger logger, IOAuthorizationCredentials oAuthCredentials)
             : base(config, logger, oAuthCredentials)
@@ -88,17 +86,12 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
         public int OpenRead(string fileName)
         {
             SplitPath(CompleteName(fileName), out var parent, out var name);
-            _readers[++_lastToken] = Execute(() => Client.GetCloudItem(parent, name, false)).Id!;
-            return _lastToken;
+            return OpenToken(Execute(() => Client.GetCloudItem(parent, name, false)).Id!);
         }
 
         public byte[] Read(int token, long offset, int length)
         {
-            if (!_readers.TryGetValue(token, out var id))
-            {
-                throw new UnknownTokenCloudException(token);
-            }
-
+            var id = TokenFile(token);
             return Execute(() =>
             {
                 using (var part = Client.DownloadFilePart(id, offset, offset + length - 1))
@@ -114,14 +107,6 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
                     return total == length ? bytes : throw new CloudException(string.Format(Resources.Read__0__bytes_instead__1_, total, length));
                 }
             });
-        }
-
-        public void Close(int token)
-        {
-            if (!_readers.Remove(token))
-            {
-                throw new UnknownTokenCloudException(token);
-            }
         }
     }
 }
