@@ -8,9 +8,7 @@ using TELLERA.Clouds.Engine.CloudContexts.Common.Interfaces;
 using TELLERA.Clouds.Engine.CloudContexts.Ftp.Classes;
 using TELLERA.Clouds.Engine.CloudContexts.Sftp;
 using TELLERA.Clouds.Engine.CloudProvider.Interfaces;
-using TELLERA.Clouds.Engine.Core;
 using TELLERA.Clouds.Engine.Core.Exceptions;
-using TELLERA.Clouds.Engine.Core.Interfaces;
 using Xunit;
 
 namespace TELLERA.Tests
