@@ -100,20 +100,7 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
                 ByteRange = new ByteRange(offset, offset + length - 1)
             })))
             {
-                var bytes = new byte[length];
-                var total = 0;
-                int read;
-                while (total < length && (read = response.ResponseStream.Read(bytes, total, length - total)) > 0)
-                {
-                    total += read;
-                }
-
-                if (total != length)
-                {
-                    throw new CloudException(string.Format(Resources.Read__0__bytes_instead__1_, total, length));
-                }
-
-                return bytes;
+                return ReadBytes(response.ResponseStream, length);
             }
         }
     }

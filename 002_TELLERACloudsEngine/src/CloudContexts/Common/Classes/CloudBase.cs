@@ -11,12 +11,14 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Common.Classes
 {
     /// <summary>
     /// What the storage contexts share: the logger, the break flag, the attempt list, the
-    /// connection-attempt event and the group calls.
+    /// connection-attempt event, the group calls, the tokens of streamed reads, and the copying,
+    /// reading and permission test that several contexts do alike.
     /// </summary>
     public abstract class CloudBase
     {
         private readonly Dictionary<int, string> _readers = new Dictionary<int, string>();
         private int _lastToken;
+
         protected CloudBase(ICloudLogger logger)
         {
             Logger = logger ?? throw new ArgumentNullException(nameof(logger));
@@ -73,7 +75,6 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Common.Classes
         {
             throw new NotSupportedException();
         }
-    
 
         /// <summary>
         /// A token for the streamed reads of a file, named as the context reaches it.

@@ -96,15 +96,7 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
             {
                 using (var part = Client.DownloadFilePart(id, offset, offset + length - 1))
                 {
-                    var bytes = new byte[length];
-                    var total = 0;
-                    int read;
-                    while (total < length && (read = part.Read(bytes, total, length - total)) > 0)
-                    {
-                        total += read;
-                    }
-
-                    return total == length ? bytes : throw new CloudException(string.Format(Resources.Read__0__bytes_instead__1_, total, length));
+                    return ReadBytes(part, length);
                 }
             });
         }
