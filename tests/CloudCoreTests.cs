@@ -64,16 +64,18 @@ namespace TELLERA.Tests
         }
 
         [Fact]
-        public void CollectionToJsonStringLeavesArraysUnquoted()
+        public void CollectionToJsonStringLeavesArraysUnquotedAndEscapesStrings()
         {
             var json = CloudRequestsHelper.CollectionToJsonString(new NameValueCollection { { "name", "a.bak" }, { "parents", "[\"root\"]" } });
             Assert.Equal("{\"name\":\"a.bak\",\"parents\":[\"root\"]}", json);
+            json = CloudRequestsHelper.CollectionToJsonString(new NameValueCollection { { "name", "say \"hi\".bak" }, { "mimeType", null } });
+            Assert.Equal("{\"name\":\"say \\\"hi\\\".bak\",\"mimeType\":null}", json);
         }
     }
 
     public class CloudSessionHelperTests
     {
-        private class Logger : ICloudLogger
+        internal class Logger : ICloudLogger
         {
             public readonly List<string> Lines = new List<string>();
             public void Info(string message) => Lines.Add(message);

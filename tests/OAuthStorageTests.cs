@@ -55,6 +55,20 @@ namespace TELLERA.Tests
         }
 
         [Fact]
+        public void DownloadsAFileWhoseNameHoldsAPlus()
+        {
+            // Another Drive client made it: the engine's own uploads refuse such names.
+            var accessToken = OAuthorizationFactory.CreateGoogleAuthorization2Client(GoogleCredentials, null).RefreshAccessToken(RefreshToken.Value);
+            var client = new GoogleDriveClient(new GoogleDriveRequestFactory(null), () => accessToken);
+            client.SimpleUpload(client.CreateCloudItem("/" + Folder, "Q+A.bak", false).Id, Encoding.UTF8.GetBytes("answers"));
+            var target = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Folder)).FullName;
+
+            var files = Provider().Download("Q+A.bak", target, false);
+
+            Assert.Equal("answers", File.ReadAllText(files.Single()));
+        }
+
+        [Fact]
         public void ATokenWithoutTheDriveScopeIsRefused()
         {
             _refreshToken = SignIn(OAuthorizationFactory.CreateGoogleAuthorization2Client(GoogleCredentials, null), "GOOGLE_AUTH_URL", "");

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes;
 using TELLERA.Clouds.Engine.CloudContexts.Amazon.Enums;
 using TELLERA.Clouds.Engine.CloudContexts.Azure;
@@ -7,6 +8,7 @@ using TELLERA.Clouds.Engine.CloudContexts.Cifs;
 using TELLERA.Clouds.Engine.CloudContexts.Common.Interfaces;
 using TELLERA.Clouds.Engine.CloudContexts.Ftp.Classes;
 using TELLERA.Clouds.Engine.CloudContexts.Sftp;
+using TELLERA.Clouds.Engine.CloudProvider;
 using TELLERA.Clouds.Engine.CloudProvider.Interfaces;
 using TELLERA.Clouds.Engine.Core.Exceptions;
 using Xunit;
@@ -76,10 +78,37 @@ namespace TELLERA.Tests
             var file = Path.Combine(Path.GetTempPath(), Folder + ".bak");
             var content = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
             File.WriteAllBytes(file, content);
-            var provider = Provider();
+            var logger = new CloudSessionHelperTests.Logger();
+            var config = (S3CloudConfig)Config();
+            var provider = CloudProviderFactory.CreateCloudProvider(config, logger, null);
 
             Assert.Single(provider.Upload(new[] { file }));
             Assert.Equal(content.Skip(1000).Take(1500), provider.ReadBytesFromFile(Folder + "/" + Folder + ".bak", 1000, 1500));
+            // No part but the last is under MinPartSize.
+            Assert.Equal(new[] { "0", "1024", "2048" }, PartOffsets(logger));
+
+            // Capped at MaxPartCount, the parts grow so that no remainder is left for one more.
+            config.MaxPartCount = 2;
+            var capped = Path.Combine(Path.GetTempPath(), Folder + "-capped.bak");
+            File.WriteAllBytes(capped, content.Append((byte)1).ToArray());
+            Assert.Single(provider.Upload(new[] { capped }));
+            Assert.Equal(new[] { "0", "1501" }, PartOffsets(logger));
+        }
+
+        private static string[] PartOffsets(CloudSessionHelperTests.Logger logger)
+        {
+            var offsets = logger.Lines.Select(line => Regex.Match(line, @"^Part \d+ of .* \((\d+) bytes\)")).Where(match => match.Success)
+                .Select(match => match.Groups[1].Value).ToArray();
+            logger.Lines.Clear();
+            return offsets;
+        }
+
+        [Fact]
+        public void DeletingNoFilesSendsNothing()
+        {
+            var provider = WithFiles("a.bak");
+            provider.Delete(new string[0]);
+            Assert.Single(provider.List());
         }
     }
 

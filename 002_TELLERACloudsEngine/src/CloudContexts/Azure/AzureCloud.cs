@@ -353,12 +353,8 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Azure
                                                                         file.Write(buffer, 0, readedcount);
                                                                         downloadedbytes += readedcount;
                                                                         totalreadedcount += readedcount;
-                                                                        // Progress is reduced here for every read and again
-                                                                        // after the inner loop with the chunk total, so each
-                                                                        // chunk is counted twice.
                                                                         progress.ReduceFile(readedcount);
                                                                     }
-                                                                    progress.ReduceFile(totalreadedcount);
                                                                 }
                                                             }
                                                         }

@@ -237,8 +237,11 @@ namespace TELLERA.Clouds.Engine.Core.Classes
         /// </summary>
         public static string GetMd5HashFromStream(System.IO.Stream stream)
         {
-            var md5 = new MD5CryptoServiceProvider();
-            var retVal = md5.ComputeHash(stream);
+            byte[] retVal;
+            using (var md5 = new MD5CryptoServiceProvider())
+            {
+                retVal = md5.ComputeHash(stream);
+            }
             stream.Close();
 
             return Convert.ToBase64String(retVal);

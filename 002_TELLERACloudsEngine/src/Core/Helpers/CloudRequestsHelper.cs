@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace TELLERA.Clouds.Engine.Core.Helpers
 {
@@ -29,10 +30,10 @@ namespace TELLERA.Clouds.Engine.Core.Helpers
         /// <returns>Json string</returns>
         public static string CollectionToJsonString(NameValueCollection paramColl)
         {
-            // A value wrapped in [ ] is written without quotes, so it is taken as a JSON array.
-            // Every other value is quoted as a string. Keys and values are not escaped.
+            // A value wrapped in [ ] is written as it is, so it is taken as a JSON array. Every
+            // other value is written as an escaped JSON string, or null; keys are escaped too.
             return "{" + string.Join(",", paramColl.AllKeys.Select((item)
-                => "\"" + item + "\":" + ((paramColl[item].StartsWith("[") && paramColl[item].EndsWith("]")) ? String.Empty : "\"") + paramColl[item] + ((paramColl[item].StartsWith("[") && paramColl[item].EndsWith("]")) ? String.Empty : "\""))) + "}";
+                => JsonConvert.ToString(item) + ":" + ((paramColl[item]?.StartsWith("[") == true && paramColl[item].EndsWith("]")) ? paramColl[item] : JsonConvert.SerializeObject(paramColl[item])))) + "}";
         }
 
     }

@@ -52,15 +52,14 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
                 // order.
                 int partNumber = 1;
                 long fileSize = localFile.GetFileSize();
-                // Integer division, so each part is fileSize / partCount rounded down.
-                long partSize = fileSize / partCount;
+                // Ceiling division, so the parts never outnumber partCount, and no part but the
+                // last is smaller than S3's minimum.
+                long partSize = Math.Max(Config.MinPartSize, (fileSize + partCount - 1) / partCount);
 
                 while (uploadedSize < fileSize)
                 {
-                    // The parts are cut from the even share computed above, and only the last one
-                    // is trimmed to what remains. When the size does not divide evenly, the
-                    // remainder becomes one more part: 10 bytes over 3 parts gives 3, 3, 3 and 1,
-                    // so four parts in all.
+                    // The parts are cut from the share computed above, and only the last one is
+                    // trimmed to what remains: 10 bytes over 3 parts gives 4, 4 and 2.
                     partSize = Math.Min(partSize, fileSize - uploadedSize);
 
                     UploadPartResponse uploadResponse =
@@ -182,13 +181,17 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
             remoteFiles.ForEach(f => sb.AppendLine(f));
             Logger.Info(string.Format(Resources.DeleteFiles, sb));
 
-            DeleteObjectsRequest request = new DeleteObjectsRequest
+            // A batch request takes 1 to 1000 keys.
+            for( int first = 0; first < remoteFiles.Count; first += 1000 )
             {
-                BucketName = Config.Bucket,
-                Objects = remoteFiles.Select(file => new KeyVersion { Key = file }).ToList()
-            };
+                DeleteObjectsRequest request = new DeleteObjectsRequest
+                {
+                    BucketName = Config.Bucket,
+                    Objects = remoteFiles.Skip(first).Take(1000).Select(file => new KeyVersion { Key = file }).ToList()
+                };
 
-            Client.DeleteObjects(request);
+                Client.DeleteObjects(request);
+            }
         }
 
         private void DeleteFile( string fileName )
@@ -555,32 +558,34 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
                         {
                             BucketName = Config.Bucket,
                             Key = remoteFileName,
-                            ByteRange = new ByteRange(offset + totalReadedbytes, offset + length - totalReadedbytes)
+                            ByteRange = new ByteRange(offset + totalReadedbytes, offset + length - 1)
                         };
 
-                        GetObjectResponse response = Client.GetObject(request);
                         // Stream.Read may return fewer bytes than asked for, so reading repeats
                         // until the buffer is full.
-                        while( totalReadedbytes < length )
+                        using( GetObjectResponse response = Client.GetObject(request) )
                         {
-                            if( BreakVar )
+                            while( totalReadedbytes < length )
                             {
-                                throw new AbortCloudException();
-                            }
-                            if( !response.ResponseStream.CanRead )
-                            {
-                                Logger.Error( Resources.S3Cloud_InternalDownload_Cannot_read_from_stream );
-                            }
+                                if( BreakVar )
+                                {
+                                    throw new AbortCloudException();
+                                }
+                                if( !response.ResponseStream.CanRead )
+                                {
+                                    Logger.Error( Resources.S3Cloud_InternalDownload_Cannot_read_from_stream );
+                                }
 
-                            int readed = response.ResponseStream.Read(bytes, totalReadedbytes, length - totalReadedbytes);
-                            // The object may end before the range does; the short read is reported
-                            // below.
-                            if( readed == 0 )
-                            {
-                                break;
-                            }
+                                int readed = response.ResponseStream.Read(bytes, totalReadedbytes, length - totalReadedbytes);
+                                // The object may end before the range does; the short read is reported
+                                // below.
+                                if( readed == 0 )
+                                {
+                                    break;
+                                }
 
-                            totalReadedbytes += readed;
+                                totalReadedbytes += readed;
+                            }
                         }
                     }
                     catch( AmazonS3Exception s )
@@ -678,29 +683,37 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
                                     ByteRange = new ByteRange(downloadedbytes, downloadedbytes + size)
                                 };
 
-                                GetObjectResponse response = Client.GetObject(request);
-                                int partbytes = 0; // Total count of bytes already read from the stream
-                                while (partbytes < size)
+                                using (GetObjectResponse response = Client.GetObject(request))
                                 {
-                                    byte[] bytes = new byte[size];
-                                    if (!response.ResponseStream.CanRead)
+                                    int partbytes = 0; // Total count of bytes already read from the stream
+                                    while (partbytes < size)
                                     {
-                                        Logger.Error(Resources.S3Cloud_InternalDownload_Cannot_read_from_stream);
-                                    }
-                                    int readed = response.ResponseStream.Read(bytes, 0, bytes.Length);
+                                        byte[] bytes = new byte[size];
+                                        if (!response.ResponseStream.CanRead)
+                                        {
+                                            Logger.Error(Resources.S3Cloud_InternalDownload_Cannot_read_from_stream);
+                                        }
+                                        int readed = response.ResponseStream.Read(bytes, 0, bytes.Length);
+                                        // A stream that ends early fails the attempt, and the
+                                        // piece is fetched again.
+                                        if (readed == 0)
+                                        {
+                                            throw new CloudException(string.Format(Resources.Read__0__bytes_instead__1_, partbytes, size));
+                                        }
 
-                                    // The write position is set from downloadedbytes, which moves
-                                    // only after a whole piece is read. A retried piece therefore
-                                    // overwrites its own region from the start rather than
-                                    // appending.
-                                    filestream.Position = downloadedbytes + partbytes;
-                                    filestream.Write(bytes, 0, readed);
-                                    partbytes += readed;
-                                    progress.ReduceFile(readed);
+                                        // The write position is set from downloadedbytes, which moves
+                                        // only after a whole piece is read. A retried piece therefore
+                                        // overwrites its own region from the start rather than
+                                        // appending.
+                                        filestream.Position = downloadedbytes + partbytes;
+                                        filestream.Write(bytes, 0, readed);
+                                        partbytes += readed;
+                                        progress.ReduceFile(readed);
+                                    }
+                                    // downloadedbytes advances only on a completed piece. A piece that
+                                    // fails inside the retry is fetched again from the same offset.
+                                    downloadedbytes += partbytes;
                                 }
-                                // downloadedbytes advances only on a completed piece. A piece that
-                                // fails inside the retry is fetched again from the same offset.
-                                downloadedbytes += partbytes;
                             }
                             catch( AmazonS3Exception s )
                             {
@@ -740,7 +753,7 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Amazon.Classes
 
         public void Delete( IEnumerable<string> files )
         {
-            // A null sequence is a no-op. An empty one takes the batch branch with no keys.
+            // A null sequence is a no-op. An empty one takes the batch branch, which sends nothing.
             if( files == null )
             {
                 return;

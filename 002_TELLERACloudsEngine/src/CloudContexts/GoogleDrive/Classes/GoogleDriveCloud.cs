@@ -298,9 +298,9 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
                                     downloadedbytes += readed;
                                     tempWrite += readed;
 
-                                    // Progress is reported only when the bytes accumulated in
-                                    // tempWrite stay below bufferSize after a read.
-                                    if (tempWrite < bufferSize)
+                                    // Progress is reported after every read, a whole buffer
+                                    // included.
+                                    if (tempWrite <= bufferSize)
                                     {
                                         progress.ReduceFile(tempWrite);
                                         tempWrite = 0;
@@ -370,7 +370,7 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
                 {
                     // in bytes, inclusive
                     using (var part = Client.DownloadFilePart(id, offset + totalReadedbytes,
-                               offset + length - totalReadedbytes))
+                               offset + length - 1))
                     {
                         // totalReadedbytes is kept across retries, so a retry reads into the
                         // buffer where the last attempt stopped.

@@ -120,11 +120,12 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
             // Backslashes are escaped before quotes so that the backslashes added for quotes are
             // not doubled. This keeps the name inside the quoted query literal.
             var escapedName = itemName?.Replace("\\", "\\\\").Replace("'", "\\'");
+            // The query is escaped as one value, so "&", "+" and "#" in the name stay in it.
             var getItemRequest =
-                WebRequest.Create(Uri.EscapeUriString(ApiFilesUrl + "?&q=" + string.Format(ParentFilter, parentId) +
+                WebRequest.Create(ApiFilesUrl + "?&q=" + Uri.EscapeDataString(string.Format(ParentFilter, parentId) +
                                                       " and " + (folder ? FolderFilter : FilesFilter) + " and " +
-                                                      string.Format(TitleFilter, escapedName) + "&" +
-                                                      FilesExtraFields));
+                                                      string.Format(TitleFilter, escapedName)) + "&" +
+                                                      FilesExtraFields);
             getItemRequest.Method = Get;
             getItemRequest.Proxy = _proxy;
             getItemRequest.ContentLength = 0;
