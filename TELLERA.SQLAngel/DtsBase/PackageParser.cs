@@ -36,10 +36,10 @@ namespace TELLERA.SQLAngel.DtsBase
             package.Description = pkg.Description;
             foreach (Executable executable in pkg.Executables)
             {
-                DtsExecutable page = ParseExecutable(executable);
-                if (page != null)
+                DtsExecutable dtsExecutable = ParseExecutable(executable);
+                if (dtsExecutable != null)
                 {
-                    package.Executables.Add(page);
+                    package.Executables.Add(dtsExecutable);
                 }
                 else
                 {
@@ -223,16 +223,16 @@ namespace TELLERA.SQLAngel.DtsBase
                 return _taskParser.ParseTask(fcTask);
             }
 
-            DbMaintenanceNotifyOperatorTask noTask = baseTask as DbMaintenanceNotifyOperatorTask;
-            if (noTask != null)
+            DbMaintenanceNotifyOperatorTask notifyOperatorTask = baseTask as DbMaintenanceNotifyOperatorTask;
+            if (notifyOperatorTask != null)
             {
-                return _taskParser.ParseTask(noTask);
+                return _taskParser.ParseTask(notifyOperatorTask);
             }
 
-            DbMaintenanceReindexTask niTask = baseTask as DbMaintenanceReindexTask;
-            if (niTask != null)
+            DbMaintenanceReindexTask reindexTask = baseTask as DbMaintenanceReindexTask;
+            if (reindexTask != null)
             {
-                return _taskParser.ParseTask(niTask);
+                return _taskParser.ParseTask(reindexTask);
             }
 
             DbMaintenanceDefragmentIndexTask diTask = baseTask as DbMaintenanceDefragmentIndexTask;
@@ -253,10 +253,10 @@ namespace TELLERA.SQLAngel.DtsBase
                 return _taskParser.ParseTask(usTask);
             }
 
-            ReportingTask utTask = baseTask as ReportingTask;
-            if (utTask != null)
+            ReportingTask reportingTask = baseTask as ReportingTask;
+            if (reportingTask != null)
             {
-                return _taskParser.ParseTask(utTask);
+                return _taskParser.ParseTask(reportingTask);
             }
             return null;
         }
