@@ -34,7 +34,7 @@ namespace TELLERA.OAuthorization.Classes
 
         public async Task<string> ReceiveCode(string url, CancellationToken token)
         {
-            string authorizationCodeResponseUrl = null;
+            string authorizationCode = null;
 
             var listener = new HttpListener();
             listener.Prefixes.Add(RedirectUri);
@@ -78,7 +78,7 @@ namespace TELLERA.OAuthorization.Classes
                     throw new Exception(errorMessage);
                 }
 
-                authorizationCodeResponseUrl = coll.AllKeys.Any(item => item == "code")
+                authorizationCode = coll.AllKeys.Any(item => item == "code")
                     ? coll["code"]
                     : null;
             }
@@ -88,7 +88,7 @@ namespace TELLERA.OAuthorization.Classes
                 listener.Close();
             }
 
-            return authorizationCodeResponseUrl;
+            return authorizationCode;
         }
 
         private static int GetRandomUnusedPort()
