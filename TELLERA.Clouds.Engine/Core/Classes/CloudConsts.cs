@@ -34,7 +34,7 @@ namespace TELLERA.Clouds.Engine.Core.Classes
                 // DebugMode cuts retries down to the short list so failures show up quickly.
                 if (DebugMode)
                 {
-                    return new[] {1000, 1000, AttemptTerminator};
+                    return AttemptsShortList;
                 }
 
                 return new[]
