@@ -432,7 +432,7 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Azure
             Logger.Info(string.Format("Started upload file: {0}", remoteFileName));
             using (var fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                var position = (long)0;
+                long position = 0;
                 var blockList = new List<string>();
                 while (position < fileStream.Length)
                 {

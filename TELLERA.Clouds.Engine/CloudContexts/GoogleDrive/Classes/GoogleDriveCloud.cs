@@ -221,7 +221,7 @@ namespace TELLERA.Clouds.Engine.CloudContexts.GoogleDrive.Classes
         public void DownloadSingleFile(CloudItemInfo fileInfo, string localPath, ICloudProgressCalculator progress)
         {
             var bufferSize = CloudConsts.BufferSize;
-            var downloadedbytes = (long) 0;
+            long downloadedbytes = 0;
 
             var id = string.Empty;
 
