@@ -139,9 +139,9 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Sftp
         }
         protected bool IsFileSizeEqual(string localPath, string remotePath)
         {
-            var fileSize1 = CloudFunx.GetFileSize(localPath);
-            var fileSize2 = GetFileSize(remotePath);
-            return fileSize1 == fileSize2;
+            var localSize = CloudFunx.GetFileSize(localPath);
+            var remoteSize = GetFileSize(remotePath);
+            return localSize == remoteSize;
         }
 
         /// <summary>

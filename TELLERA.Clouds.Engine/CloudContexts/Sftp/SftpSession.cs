@@ -24,13 +24,13 @@ namespace TELLERA.Clouds.Engine.CloudContexts.Sftp
         {
             // Any config that is not an SftpCloudConfig is rejected with the same exception as a
             // null one.
-            var config1 = config as SftpCloudConfig;
+            var sftpConfig = config as SftpCloudConfig;
             
-            if (config1 == null)
+            if (sftpConfig == null)
             {
                 throw new ArgumentNullException(nameof(config));
             }
-            _config = config1;
+            _config = sftpConfig;
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
 
             // The password is sent as UTF-8 bytes; a null Password throws here.

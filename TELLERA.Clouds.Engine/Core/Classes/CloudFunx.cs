@@ -75,9 +75,9 @@ namespace TELLERA.Clouds.Engine.Core.Classes
         /// </summary>
         public static void Split(string fullName, out string path, out string name)
         {
-            var slash = fullName.LastIndexOf('\\');
-            var dotSlash = fullName.LastIndexOf('/');
-            var lastSlash = dotSlash > slash ? dotSlash : slash;
+            var backSlash = fullName.LastIndexOf('\\');
+            var forwardSlash = fullName.LastIndexOf('/');
+            var lastSlash = forwardSlash > backSlash ? forwardSlash : backSlash;
             path = null;
             if (lastSlash > -1)
             {
@@ -125,23 +125,23 @@ namespace TELLERA.Clouds.Engine.Core.Classes
 
         public static string GetTestFileName()
         {
-            string sufix = string.Empty;
+            string suffix = string.Empty;
 
             // Loops until the Base64 of a new GUID contains five characters in a row from
             // [a-zA-Z0-9_]; '+' and '/' break a run, which is why a retry may be needed.
-            while (string.IsNullOrEmpty(sufix))
+            while (string.IsNullOrEmpty(suffix))
             {
-                var tt = Regex.Matches(
+                var matches = Regex.Matches(
                     Convert.ToBase64String(Guid.NewGuid().ToByteArray()),
                     @"[a-zA-Z0-9_]{5}");
 
-                if (tt.Count > 0)
+                if (matches.Count > 0)
                 {
-                    sufix = tt[0].ToString();
+                    suffix = matches[0].ToString();
                 }
             }
 
-            var tmpFileName = SqlAngelTestFileTmpPath + "_" + sufix + ".tmp";
+            var tmpFileName = SqlAngelTestFileTmpPath + "_" + suffix + ".tmp";
 
             return System.IO.Path.Combine(System.IO.Path.GetTempPath(), tmpFileName);
         }

@@ -39,9 +39,9 @@ namespace TELLERA.Clouds.Engine.Core.Classes
                 // Takes the delimiter from the first separator in Path and falls back to "/", then
                 // joins Path and Name with it. A one-character Path such as "/" is not given a
                 // second delimiter. Folders get a trailing delimiter.
-                var slash = this.Path.IndexOf('\\');
-                var dotSlash = this.Path.IndexOf('/');
-                var lastSlash = dotSlash > slash ? dotSlash : slash;
+                var backSlash = this.Path.IndexOf('\\');
+                var forwardSlash = this.Path.IndexOf('/');
+                var lastSlash = forwardSlash > backSlash ? forwardSlash : backSlash;
                 string delim = (lastSlash > -1) ? this.Path.Substring(lastSlash, 1) : "/";
                 string fullname = this.Path.Length > 1 ? this.Path + delim + this.Name : this.Path + this.Name;
 
